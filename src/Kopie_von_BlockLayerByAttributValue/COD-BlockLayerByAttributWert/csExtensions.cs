@@ -6,15 +6,10 @@ using System.Text;
 using System.Windows;
 using System.IO;
 
-using SortedBlock = System.Collections.Generic.KeyValuePair<string, System.Collections.Generic.KeyValuePair<double, ACAD_Blocks.Block>>;
-using BlockInsert = System.Collections.Generic.KeyValuePair<int, ACAD_Blocks.Block>;
-using BlockFile = ACAD_Blocks.BlockFile;
-using ReferenzAttrib = ACAD_Blocks.ReferenzAttrib;
 
 using db = Autodesk.AutoCAD.DatabaseServices;
 using ed = Autodesk.AutoCAD.EditorInput;
 using gem = Autodesk.AutoCAD.Geometry;
-using ge = Autodesk.AutoCAD.GraphicsInterface;
 using co = Autodesk.AutoCAD.Colors;
 using ap = Autodesk.AutoCAD.ApplicationServices;
 using ent = Autodesk.AutoCAD.EditorInput;

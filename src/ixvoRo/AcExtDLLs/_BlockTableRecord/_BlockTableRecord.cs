@@ -6,7 +6,6 @@ using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 
 using Autodesk.AutoCAD.Runtime;
-using BaseAppLibrary;
 using csExtensions;
 using System.Collections;
 using System.Collections.Generic;

@@ -71,6 +71,9 @@ namespace AcBlockLayerByAttributWert.ToolMain
             LanguageHandling.SetCurrentLanguageRessources();
 
             AssemblyInfo.AssemblyInfo m_info = new AssemblyInfo.AssemblyInfo();
+            ApplicationName = m_info.Title;
+            ApplicationLocation = m_info.Folder;
+            ApplicationFilenBaseName = m_info.FileBaseName;
             RegistryUpdate.CreateDemandLoadingEntries(ApplicationName, "" + (ApplicationLocation + ApplicationFilenBaseName) + ".dll", CommandsGlobal, CommandsLocal, CommandGroups, 2, true);
             if ((License.generateMachineID() == "MACHINE-ID-PLACEHOLDER-1") ||
                 (License.generateMachineID() == "MACHINE-ID-PLACEHOLDER-2"))
@@ -137,6 +140,9 @@ namespace AcBlockLayerByAttributWert.ToolMain
             }
             catch { }
             #endregion Autocad-Testpfad hinzufügen, falls noch nicht gesetzt
+
+            _Application_Idle = new EventHandler(Application_Idle);
+            Autodesk.AutoCAD.ApplicationServices.Application.Idle += _Application_Idle;
         }
 
         private void Application_Idle(object sender, EventArgs e)

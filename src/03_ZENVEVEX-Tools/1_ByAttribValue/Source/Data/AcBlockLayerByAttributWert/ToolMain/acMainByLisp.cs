@@ -5,22 +5,13 @@ using AcObjectExtensions.StatusDialog;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
-using Autodesk.AutoCAD.GraphicsSystem;
 using Autodesk.AutoCAD.Runtime;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using _Editor = AcObjectExtensions._Editor;
-using _Object = AcObjectExtensions._Object;
-using _Enum = AcObjectExtensions._Enum;
-using _Filter = AcObjectExtensions._Filter;
-using _ToolTip = AcObjectExtensions._ToolTip;
 using _Ribbon = AcObjectExtensions._Ribbon;
-using _PaletteSet = AcObjectExtensions._PaletteSet;
-using _Type = AcObjectExtensions._Type;
-using Autodesk.AutoCAD.PlottingServices;
 using Autodesk.AutoCAD.AcInfoCenterConn;
-using System.Windows.Annotations;
 
 namespace AcObjectExtensions
 {
