@@ -36,6 +36,8 @@ namespace AcBlockLayerByAttributWert.Tests
         [Fact]
         public void RunTool_SetztDenLayerJederReferenzNachIhremAttributwert()
         {
+            Properties.Settings.Default.KonfigurationsDatei = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            ConfigTemplate.Speichern(new List<ConfigTemplate>() { Config("Test") });
             Database _Db = Host.NeueZeichnung().Database;
             BlockReference _Bestand, _Neu, _Dynamisch, _Abbruch, _Schalter;
             using (Transaction _Tr = _Db.TransactionManager.StartTransaction())
@@ -51,7 +53,8 @@ namespace AcBlockLayerByAttributWert.Tests
                 _Tr.Commit();
             }
 
-            Tool.RunTool(_Db, Config("Test"));
+            Tool.RunTool(true, false);
+            File.Delete(ConfigTemplate.Dateipfad);
 
             Assert.Equal("L_Bestand", _Bestand.Layer);
             Assert.Equal("L_Neu", _Neu.Layer);
