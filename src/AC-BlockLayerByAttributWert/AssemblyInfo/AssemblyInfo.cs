@@ -14,8 +14,7 @@ namespace AcBlockLayerByAttributWert.AssemblyInfo
         {
             get
             {
-                AssemblyTitleAttribute _Title = (AssemblyTitleAttribute)_Assembly.GetCustomAttribute(typeof(AssemblyTitleAttribute));
-                return _Title != null && _Title.Title != "" ? _Title.Title : _Assembly.GetName().Name;
+                return ((AssemblyTitleAttribute)_Assembly.GetCustomAttribute(typeof(AssemblyTitleAttribute))).Title;
             }
         }
 

@@ -19,7 +19,7 @@ namespace csExtensions
             List<string> _Keywords = new List<string>();
             foreach (string _Word in _Words)
             {
-                string _Keyword = Regex.Replace(_Word ?? "", @"[^\p{L}\p{N}-]", "");
+                string _Keyword = Regex.Replace(_Word, @"[^\p{L}\p{N}-]", "");
                 if (_Keyword == "" || _Keywords.Contains(_Keyword))
                 {
                     _Keyword += (_Keywords.Count + 1);
