@@ -77,15 +77,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public bool IsNull => Obj == null;
 
-        public bool IsValid => Obj != null;
-
         public bool IsErased => Obj != null && Obj.IsErased;
 
         public Handle Handle => Obj == null ? new Handle(0) : Obj.Handle;
 
         public Database Database => Obj?.Database;
-
-        public RXClass ObjectClass => Obj?.GetRXClass();
 
         public DBObject GetObject(OpenMode _Mode) => Open(_Mode, false);
 
@@ -168,8 +164,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public void UpgradeOpen() => IsWriteEnabled = true;
 
-        public void DowngradeOpen() => IsWriteEnabled = false;
-
         public void Close() => IsWriteEnabled = false;
 
         public void Dispose() => Close();
@@ -196,28 +190,16 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class TransactionManager
     {
-        internal readonly List<Transaction> Transactions = new List<Transaction>();
-
-        public Transaction TopTransaction => Transactions.Count == 0 ? null : Transactions[Transactions.Count - 1];
-
         public Transaction StartTransaction()
         {
-            Transaction _Tr = new Transaction(this);
-            Transactions.Add(_Tr);
-            return _Tr;
+            return new Transaction();
         }
     }
 
-    /// <summary>Änderungen gelten sofort; Commit, Abort und Dispose beenden die Transaktion und schließen ihre Objekte, nichts wird zurückgenommen</summary>
+    /// <summary>Änderungen gelten sofort; Commit und Dispose beenden die Transaktion und schließen ihre Objekte, nichts wird zurückgenommen</summary>
     public class Transaction : IDisposable
     {
-        private readonly TransactionManager _Manager;
         private readonly List<DBObject> _Objects = new List<DBObject>();
-
-        internal Transaction(TransactionManager _Manager)
-        {
-            this._Manager = _Manager;
-        }
 
         public DBObject GetObject(ObjectId _Id, OpenMode _Mode) => GetObject(_Id, _Mode, false, false);
 
@@ -240,11 +222,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public void Commit() => Dispose();
 
-        public void Abort() => Dispose();
-
         public void Dispose()
         {
-            _Manager.Transactions.Remove(this);
             foreach (DBObject _Obj in _Objects)
                 _Obj.Close();
             _Objects.Clear();
@@ -304,7 +283,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId ByBlockLinetype { get; private set; }
         public ObjectId Clayer { get; set; }
         public LayerFilterTree LayerFilters { get; set; }
-        public string Filename { get; private set; } = "";
 
         /// <summary>Der Modellbereich</summary>
         public ObjectId CurrentSpaceId => SymbolUtilityServices.GetBlockModelSpaceId(this);
@@ -364,7 +342,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             string _Key = Guid.NewGuid().ToString();
             _SavedDrawings[_Key] = Copy(this);
             File.WriteAllText(_FileName, _Key);
-            Filename = _FileName;
         }
 
         /// <summary>Lädt eine Kopie der Zeichnung, deren Schlüssel SaveAs in die Datei geschrieben hat; die Datei bleibt bis CloseInput offen</summary>
@@ -385,7 +362,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             foreach (DBObject _Obj in Objects)
                 _Obj.Database = this;
             _Input = _File;
-            Filename = _FileName;
         }
 
         public void CloseInput(bool _CloseFile)

@@ -175,7 +175,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public bool IsDynamicBlock => Graph != null;
 
-        public bool HasAttributeDefinitions => Entities.Exists(e => e is AttributeDefinition && !e.IsErased);
 
         public ObjectId DrawOrderTableId => _DrawOrderTableId.IsNull ? _DrawOrderTableId = Database.AddObject(new DrawOrderTable(), this) : _DrawOrderTableId;
 
@@ -246,8 +245,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             _Order = _Full;
         }
 
-        public ObjectIdCollection GetFullDrawOrder(byte _HonorSortentsMask) => new ObjectIdCollection(FullOrder().ToArray());
-
         private List<ObjectId> FullOrder()
         {
             ObjectIdCollection _Ids = ObjectIdCollection.Live(((BlockTableRecord)Owner).Entities);
@@ -283,7 +280,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public ObjectId LinetypeId { get; set; }
 
-        public ObjectId BlockId => OwnerId;
 
         public abstract Extents3d GeometricExtents { get; }
 
@@ -549,7 +545,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
         }
 
-        public object[] GetAllowedValues() => _Descriptor.ValueSetValues.Cast<object>().ToArray();
     }
 
     #endregion

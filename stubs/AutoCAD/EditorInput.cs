@@ -71,15 +71,6 @@ namespace Autodesk.AutoCAD.EditorInput
         }
 
         public ObjectId ObjectId { get; private set; }
-
-        /// <summary>Gewählt wird hier per Handle, nicht am Bildschirm: kein Pickpunkt, der Ursprung.</summary>
-        public Point3d PickedPoint
-        {
-            get
-            {
-                return Point3d.Origin;
-            }
-        }
     }
 
     public sealed class PromptNestedEntityResult : PromptEntityResult
@@ -122,11 +113,6 @@ namespace Autodesk.AutoCAD.EditorInput
             {
                 return new SelectedObject(_Ids[_Index]);
             }
-        }
-
-        public ObjectId[] GetObjectIds()
-        {
-            return _Ids.ToArray();
         }
     }
 
@@ -851,11 +837,6 @@ namespace Autodesk.AutoCAD.EditorInput
         public void SetCurrentView(ViewTableRecord _Value)
         {
             _View = _Value;
-        }
-
-        public ViewTableRecord GetCurrentView()
-        {
-            return _View ?? (_View = new ViewTableRecord());
         }
 
         /// <summary>Sampler einmal, dann Update, wenn nicht abgebrochen</summary>

@@ -138,11 +138,6 @@ namespace Autodesk.AutoCAD.Geometry
             }));
         }
 
-        public static Matrix3d Scaling(double _ScaleAll, Point3d _Center)
-        {
-            return Around(_Center, new Matrix3d(new double[] { _ScaleAll, 0, 0, 0, 0, _ScaleAll, 0, 0, 0, 0, _ScaleAll, 0, 0, 0, 0, 1 }));
-        }
-
         private static Matrix3d Around(Point3d _Center, Matrix3d _M) => Displacement(_Center - Point3d.Origin) * _M * Displacement(Point3d.Origin - _Center);
 
         public static Matrix3d operator *(Matrix3d _A, Matrix3d _B)

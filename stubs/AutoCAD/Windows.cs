@@ -65,7 +65,6 @@ namespace Autodesk.Windows
         public object CommandParameter { get; set; }
         public ICommand CommandHandler { get; set; }
         public Image LargeImage { get; set; }
-        public Image Image { get; set; }
 
         /// <summary>Seite des Hosts: ein Klick auf den Button; AutoCAD übergibt den Button selbst.</summary>
         internal void Click()
