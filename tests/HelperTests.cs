@@ -136,7 +136,7 @@ namespace AcBlockLayerByAttributWert.Tests
                 _Leuchte = Host.Einfuegen(_Tr, Host.Block(_Tr, _Doc.Database, "Leuchte", "A"), "A", "1").ObjectId;
                 _Schalter = Host.Einfuegen(_Tr, Host.Block(_Tr, _Doc.Database, "Schalter", "A"), "A", "2").ObjectId;
                 DBText _DbText = new DBText();
-                _Text = _Db(_Doc).dtGetModelSpace(_Tr).dtAppendEntity(_Tr, _DbText);
+                _Text = _Doc.Database.dtGetModelSpace(_Tr).dtAppendEntity(_Tr, _DbText);
                 _Tr.Commit();
             }
             Editor _Ed = _Doc.Editor;
@@ -149,11 +149,6 @@ namespace AcBlockLayerByAttributWert.Tests
             _Ed.dtSelectObjects(new ObjectIdCollection(new[] { _Leuchte, _Schalter, _Text }));
             _Ed.dtDeselectObjects(new ObjectIdCollection(new[] { _Schalter }));
             Assert.Equal(new[] { _Leuchte, _Text }, _Ed.SelectImplied().dtToObjectIdCollection().Cast<ObjectId>());
-        }
-
-        private static Database _Db(Document _Doc)
-        {
-            return _Doc.Database;
         }
 
         #endregion
