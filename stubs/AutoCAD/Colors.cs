@@ -23,7 +23,6 @@ namespace Autodesk.AutoCAD.Colors
 
         public short ColorIndex { get; }
 
-
         /// <summary>Index 256 ist VonLayer, 0 VonBlock, wie in AutoCAD</summary>
         public static Color FromColorIndex(ColorMethod _ColorMethod, short _ColorIndex)
         {

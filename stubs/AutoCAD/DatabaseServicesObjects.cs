@@ -175,7 +175,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public bool IsDynamicBlock => Graph != null;
 
-
         public ObjectId DrawOrderTableId => _DrawOrderTableId.IsNull ? _DrawOrderTableId = Database.AddObject(new DrawOrderTable(), this) : _DrawOrderTableId;
 
         /// <summary>Der Graph unter "ACAD_ENHANCEDBLOCK" im Erweiterungswörterbuch, null: kein dynamischer Block</summary>
@@ -279,7 +278,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         public ObjectId LinetypeId { get; set; }
-
 
         public abstract Extents3d GeometricExtents { get; }
 
@@ -544,7 +542,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
                     _Reference.SetDynamicValue(PropertyName, value);
             }
         }
-
     }
 
     #endregion
