@@ -120,6 +120,15 @@ namespace AcBlockLayerByAttributWert.Tests
 
             Assert.True(_Db.dtLayerFilterDelete("Waende", typeof(LayerFilter)));
             Assert.Null(_Db.LayerFilters.Root.dtLayerFilterSearch("Waende", false, typeof(LayerFilter)));
+
+            _Db.dtLayerFilterByNameAdd("Neu", new List<string>() { "Fehlt" }, new List<string>() { "Wand" }, typeof(LayerFilter));
+            Assert.Null(_Db.LayerFilters.Root.dtLayerFilterSearch("Neu", typeof(LayerFilter)));
+
+            _Db.dtLayerFilterByNameAdd("Aussen", "All", "Wand", typeof(LayerFilter));
+            _Db.dtLayerFilterByNameAdd("Innen1", "Aussen", "Wand", typeof(LayerFilter));
+            _Db.dtLayerFilterByNameAdd("Innen2", "Aussen", "Wand", typeof(LayerFilter));
+            _Db.dtLayerFilterByNameDelete("Aussen", typeof(LayerFilter));
+            Assert.Null(_Db.LayerFilters.Root.dtLayerFilterSearch("Aussen", typeof(LayerFilter)));
         }
 
         #endregion
@@ -164,6 +173,10 @@ namespace AcBlockLayerByAttributWert.Tests
             Assert.Equal("ZweiteWahl", _Ed.dtGetKeyword(new List<string>() { "Erste", "Zweite Wahl" }, "Wahl").StringResult);
             Assert.Equal(-2.5, _Ed.dtGetDouble("Wert", 1, false, true).Value);
             Assert.Equal("Nein", _Ed.dtGetYesNo("Weiter?", true).StringResult);
+
+            string _KeinDwg = System.IO.Path.GetTempFileName();
+            Assert.Null(_Ed.dtGetDatabase(_KeinDwg));
+            System.IO.File.Delete(_KeinDwg);
         }
 
         #endregion
@@ -182,6 +195,13 @@ namespace AcBlockLayerByAttributWert.Tests
             _Software.CreateSubKey("AcBlockLayerTest").dtSetValue("Wert", "1", Microsoft.Win32.RegistryValueKind.String);
             Assert.True(_Software.dtGetSubKey("AcBlockLayerTest", false).dtValue_Exist("WERT"));
             _Software.DeleteSubKeyTree("AcBlockLayerTest");
+
+            Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(".acblt").SetValue(null, "AcBlt.Datei");
+            Assert.Equal("", ".acblt".dtGetAssociatedApplication());
+            Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"AcBlt.Datei\shell\open\command").SetValue(null, "\"C:\\Programme\\AcBlt.exe\" \"%1\"");
+            Assert.Equal(@"C:\Programme\AcBlt.exe", ".acblt".dtGetAssociatedApplication());
+            Microsoft.Win32.Registry.ClassesRoot.DeleteSubKeyTree(".acblt");
+            Microsoft.Win32.Registry.ClassesRoot.DeleteSubKeyTree("AcBlt.Datei");
         }
 
         #endregion

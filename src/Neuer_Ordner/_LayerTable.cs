@@ -117,6 +117,7 @@ namespace AcObjectExtensions
             foreach (string ParentName in _ParentNames)
             {
                 lf = dtLayerFilterSearch(lf, ParentName, false, typeof(LayerFilter));
+                if (lf == null) return;
             }
             LayerFilter parentlf = lf;
 
@@ -305,7 +306,7 @@ namespace AcObjectExtensions
         {
             if (_DeleteIfHasNestedFilters)
             {
-                    foreach (LayerFilter nlf in _lf.NestedFilters)
+                    foreach (LayerFilter nlf in _lf.NestedFilters.Cast<LayerFilter>().ToList())
                     {
                         dtLayerFilterDelete(nlf, _DeleteIfHasNestedFilters);
                     }

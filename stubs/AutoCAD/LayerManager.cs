@@ -68,7 +68,6 @@ namespace Autodesk.AutoCAD.LayerManager
             _Value.Parent = null;
         }
 
-        /// <summary>Über eine Kopie: die Aufrufer entfernen Filter, während sie sie durchlaufen</summary>
-        public IEnumerator GetEnumerator() => _Filters.ToArray().GetEnumerator();
+        public IEnumerator GetEnumerator() => _Filters.GetEnumerator();
     }
 }

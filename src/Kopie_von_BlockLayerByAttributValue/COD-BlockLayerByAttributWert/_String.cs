@@ -20,7 +20,7 @@ namespace csExtensions
             foreach (string _Word in _Words)
             {
                 string _Keyword = Regex.Replace(_Word, @"[^\p{L}\p{N}-]", "");
-                if (_Keyword == "" || _Keywords.Contains(_Keyword))
+                while (_Keyword == "" || _Keywords.Contains(_Keyword))
                 {
                     _Keyword += (_Keywords.Count + 1);
                 }

@@ -299,12 +299,14 @@ namespace csExtensions
             if (_isPath)
             {
                 string _target = dtMkDir(_Target);
+                if (_target == null) return _result;
                 _target += _target.EndsWith("\\") ? "" : "\\";
                 string[] _structure = _filePattern.Split(new string[] { "\\" },
                                               StringSplitOptions.RemoveEmptyEntries);
-                System.IO.DirectoryInfo _di = new System.IO.DirectoryInfo(_structure[0] + "\\");
+                Boolean _isUnc = _filePattern.StartsWith("\\\\");
+                System.IO.DirectoryInfo _di = new System.IO.DirectoryInfo(_isUnc ? "\\\\" + _structure[0] + "\\" + _structure[1] + "\\" : _structure[0] + "\\");
 
-                for (int i = 1; i < _structure.Length - 1; i++)
+                for (int i = _isUnc ? 2 : 1; i < _structure.Length - 1; i++)
                 {
                     _di = _di.CreateSubdirectory(_structure[i]);
                 }
@@ -313,13 +315,9 @@ namespace csExtensions
                 foreach (System.IO.FileInfo _fi in _fis)
                 {
                     string _fileName = _Target_di.FullName + _fi.Name;
-                    if (System.IO.File.Exists(_fileName))
-                    {
-                        System.IO.File.Delete(_fileName);
-                    }
                     try
                     {
-                        System.IO.File.Copy(_fi.FullName, _fileName);
+                        System.IO.File.Copy(_fi.FullName, _fileName, true);
                         _result = true;
                     }
                     catch
@@ -331,13 +329,9 @@ namespace csExtensions
             {
                 if (System.IO.File.Exists(_filePattern))
                 {
-                    if (System.IO.File.Exists(_Target))
-                    {
-                        System.IO.File.Delete(_Target);
-                    }
                     try
                     {
-                        System.IO.File.Copy(_filePattern, _Target);
+                        System.IO.File.Copy(_filePattern, _Target, true);
                         _result = true;
                     }
                     catch
@@ -359,9 +353,10 @@ namespace csExtensions
                                               StringSplitOptions.RemoveEmptyEntries);
                 if (_structure.Length > 1)
                 {
-                    System.IO.DirectoryInfo _di = new System.IO.DirectoryInfo(_structure[0] + "\\");
+                    Boolean _isUnc = _filepath.StartsWith("\\\\");
+                    System.IO.DirectoryInfo _di = new System.IO.DirectoryInfo(_isUnc ? "\\\\" + _structure[0] + "\\" + _structure[1] + "\\" : _structure[0] + "\\");
 
-                    for (int i = 1; i < _structure.Length; i++)
+                    for (int i = _isUnc ? 2 : 1; i < _structure.Length; i++)
                     {
                         try
                         {
@@ -398,15 +393,16 @@ namespace csExtensions
             try
             {
                 Microsoft.Win32.RegistryKey keyCR = Microsoft.Win32.Registry.ClassesRoot;
-                Microsoft.Win32.RegistryKey keyExtIAS = keyCR.OpenSubKey(_exts);
-                _AppPath = keyExtIAS.GetValue(null).ToString();
-                Microsoft.Win32.RegistryKey keyShellCmd = keyCR.OpenSubKey(_AppPath + @"\shell\open\command");
-                _AppPath = keyShellCmd.GetValue(null).ToString();
+                using (Microsoft.Win32.RegistryKey keyExtIAS = keyCR.OpenSubKey(_exts))
+                    _AppPath = keyExtIAS.GetValue(null).ToString();
+                using (Microsoft.Win32.RegistryKey keyShellCmd = keyCR.OpenSubKey(_AppPath + @"\shell\open\command"))
+                    _AppPath = keyShellCmd.GetValue(null).ToString();
                 string[] _appParts = _AppPath.Split(new string[] { "\"" }, StringSplitOptions.None);
                 _AppPath = _appParts[1];
             }
             catch
             {
+                _AppPath = "";
             }
             return _AppPath;
         }
@@ -571,7 +567,7 @@ namespace csExtensions
         }
         internal static Microsoft.Win32.RegistryKey dtGetSubKey(this Microsoft.Win32.RegistryKey _regKey, string _SubKeyName, Boolean _Writeable, Boolean _AddIfDoesntExist)
         {
-            return dtGetOrCreateSubKey(_regKey, _SubKeyName, _Writeable);
+            return _AddIfDoesntExist ? dtGetOrCreateSubKey(_regKey, _SubKeyName, _Writeable) : dtGetSubKey(_regKey, _SubKeyName, _Writeable);
         }
         internal static Microsoft.Win32.RegistryKey dtGetOrCreateSubKey(this Microsoft.Win32.RegistryKey _regKey, string _SubKeyName, Boolean _Writeable)
         {

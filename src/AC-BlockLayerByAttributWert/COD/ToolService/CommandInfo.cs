@@ -214,6 +214,7 @@ namespace AcBlockLayerByAttributWert.ToolMain
             System.Drawing.Bitmap _bmp = global::AcBlockLayerByAttributWert.Properties.Resources.cmdIcon;
             System.IO.MemoryStream _mem = new System.IO.MemoryStream();
             _bmp.Save(_mem, System.Drawing.Imaging.ImageFormat.Bmp);
+            _bmp.Dispose();
             this._ImageData = _mem.ToArray();
         }
     }

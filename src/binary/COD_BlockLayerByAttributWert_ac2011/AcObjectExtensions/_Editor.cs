@@ -238,6 +238,8 @@ namespace AcObjectExtensions
                 }
                 catch
                 {
+                    db?.Dispose();
+                    db = null;
                 }
 
             return db;
@@ -399,10 +401,9 @@ namespace AcObjectExtensions
         internal static string dtShowPreviewDialog(this Editor _ed, string _title, List<string> _paths)
         {
             string result = null;
-            var Ed = new DefaultDialog(_title, _paths);
-
-            if (Application.ShowModalDialog(Ed) == DialogResult.OK)
-                result = (string) Ed.ResultValue;
+            using (var Ed = new DefaultDialog(_title, _paths))
+                if (Application.ShowModalDialog(Ed) == DialogResult.OK)
+                    result = (string) Ed.ResultValue;
 
 
             return result;
@@ -412,10 +413,9 @@ namespace AcObjectExtensions
         internal static object dtCombolist(this Editor _ed, string _title, string _prompt, List<object> _valuelist,
             string _default)
         {
-            var Ed = new DefaultDialog(_title, _prompt, _valuelist, _default);
-
-            if (Application.ShowModalDialog(Ed) == DialogResult.OK)
-                return Ed.ResultValue;
+            using (var Ed = new DefaultDialog(_title, _prompt, _valuelist, _default))
+                if (Application.ShowModalDialog(Ed) == DialogResult.OK)
+                    return Ed.ResultValue;
             return _default;
         }
 
@@ -423,10 +423,9 @@ namespace AcObjectExtensions
         internal static Dictionary<string, object> dtProplist(this Editor _ed, string _title, string _prompt,
             Dictionary<string, object> _keyvaluelist)
         {
-            var Ed = new DefaultDialog(_title, _prompt, _keyvaluelist);
-
-            if (Application.ShowModalDialog(Ed) == DialogResult.OK)
-                return Ed.ResultDic;
+            using (var Ed = new DefaultDialog(_title, _prompt, _keyvaluelist))
+                if (Application.ShowModalDialog(Ed) == DialogResult.OK)
+                    return Ed.ResultDic;
             return _keyvaluelist;
         }
     }

@@ -581,8 +581,8 @@ namespace AcObjectExtensions
             Transaction _tr,
             string _Name)
         {
-            Database _SourceDwg = _btr.Database.Wblock(_btr.ObjectId);
-            return _btr.Database.Insert(_Name, _SourceDwg, false);
+            using (Database _SourceDwg = _btr.Database.Wblock(_btr.ObjectId))
+                return _btr.Database.Insert(_Name, _SourceDwg, false);
 
         }
 

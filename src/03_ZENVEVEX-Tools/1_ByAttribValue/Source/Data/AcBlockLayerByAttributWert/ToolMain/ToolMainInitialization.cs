@@ -148,6 +148,7 @@ namespace AcBlockLayerByAttributWert.ToolMain
         private void Application_Idle(object sender, EventArgs e)
         {
             Document _doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
+            if (_doc == null) return;
             Editor _ed = _doc.Editor;
             _ed.WriteMessage("\n-+-+-+-+-+-+-+-+-+-+-+-+-+-+-+-+");
             Assembly _myAssembly = Assembly.GetExecutingAssembly();
