@@ -23,20 +23,16 @@ namespace AcObjectExtensions
 
         internal static PromptEntityResult dtSelectInsert(this Editor _ed, string _Message)
         {
-            var id = ObjectId.Null;
             var opt = new PromptEntityOptions(_Message);
             opt.SetRejectMessage("\nKeine Blockreferenz gewählt. Erneut versuchen!");
             opt.AddAllowedClass(typeof(BlockReference), true);
-            var res = _ed.GetEntity(opt);
-            return res;
+            return _ed.GetEntity(opt);
         }
 
         internal static PromptEntityResult dtEntsel(this Editor _ed, string _Message)
         {
             var opt = new PromptEntityOptions(_Message);
-            var res = _ed.GetEntity(opt);
-
-            return res;
+            return _ed.GetEntity(opt);
         }
 
         internal static PromptEntityResult dtEntsel(this Editor _ed, string _Message, Type _AllowedClass)
@@ -44,39 +40,35 @@ namespace AcObjectExtensions
             var opt = new PromptEntityOptions(_Message);
             opt.SetRejectMessage("\nKeine " + _AllowedClass.Name + " gewählt. Erneut versuchen!");
             opt.AddAllowedClass(_AllowedClass, _AllowedClass != typeof(Curve));
-            var res = _ed.GetEntity(opt);
-
-            return res;
+            return _ed.GetEntity(opt);
         }
 
         internal static PromptEntityResult dtEntsel(this Editor _ed, string _Message,
             Type _AllowedClass, List<string> _KeyWords)
         {
             var opt = new PromptEntityOptions(_Message);
-            foreach (var keyWord_loopVariable in _KeyWords)
-                opt.Keywords.Add(keyWord_loopVariable);
+            foreach (var keyWord in _KeyWords)
+                opt.Keywords.Add(keyWord);
             opt.SetRejectMessage("\nKeine " + _AllowedClass.Name + " gewählt. Erneut versuchen!");
             opt.AddAllowedClass(_AllowedClass, _AllowedClass != typeof(Curve));
 
-            var res = _ed.GetEntity(opt);
-            return res;
+            return _ed.GetEntity(opt);
         }
 
         internal static PromptEntityResult dtEntsel(this Editor _ed, string _Message, List<Type> _AllowedClasses)
         {
             var AllowedClasses = "";
-            foreach (var _AllowedClass_loopVariable in _AllowedClasses)
+            foreach (var _AllowedClass in _AllowedClasses)
                 AllowedClasses += string.IsNullOrEmpty(AllowedClasses)
-                    ? _AllowedClass_loopVariable.Name
-                    : ", " + _AllowedClass_loopVariable.Name;
+                    ? _AllowedClass.Name
+                    : ", " + _AllowedClass.Name;
 
             var opt = new PromptEntityOptions(_Message);
             opt.SetRejectMessage("\nKein gültiges Element (" + AllowedClasses + ")gewählt. Erneut versuchen!");
-            foreach (var type_loopVariable in _AllowedClasses)
-                opt.AddAllowedClass(type_loopVariable,
-                    !(type_loopVariable == typeof(Curve) || type_loopVariable == typeof(Entity)));
-            var res = _ed.GetEntity(opt);
-            return res;
+            foreach (var type in _AllowedClasses)
+                opt.AddAllowedClass(type,
+                    !(type == typeof(Curve) || type == typeof(Entity)));
+            return _ed.GetEntity(opt);
         }
 
         internal static PromptNestedEntityResult dtSelectAttribut(this Editor _ed, string _Message)
@@ -129,8 +121,8 @@ namespace AcObjectExtensions
             string _msg)
         {
             var opt = new PromptKeywordOptions(_msg);
-            foreach (var _Key_loopVariable in _WordsDict)
-                opt.Keywords.Add(_Key_loopVariable.Key, _Key_loopVariable.Value, _Key_loopVariable.Value, true, true);
+            foreach (var _Word in _WordsDict)
+                opt.Keywords.Add(_Word.Key, _Word.Value, _Word.Value, true, true);
             opt.Keywords.Default = opt.Keywords[0].GlobalName;
 
 
@@ -150,8 +142,8 @@ namespace AcObjectExtensions
                 _Words = _Words.dtToKeywordList();
 
             var opt = new PromptKeywordOptions(_msg);
-            foreach (var _word_loopVariable in _Words)
-                opt.Keywords.Add(_word_loopVariable);
+            foreach (var _Word in _Words)
+                opt.Keywords.Add(_Word);
 
             if (_Preselect == null)
                 opt.Keywords.Default = opt.Keywords[0].GlobalName;
@@ -220,7 +212,7 @@ namespace AcObjectExtensions
 
         internal static Database dtGetDatabase(this Editor _ed)
         {
-            var filepath = StandardDialogs.dtOpenFileDialog((Assembly) null, StandardFileExtensions.AutoCADDrawing);
+            var filepath = StandardDialogs.dtOpenFileDialog(null, StandardFileExtensions.AutoCADDrawing);
 
             if (!string.IsNullOrEmpty(filepath))
                 return _ed.dtGetDatabase(filepath);
@@ -284,16 +276,16 @@ namespace AcObjectExtensions
             string result = null;
 
             var ToolList = new List<ToolStripItem>();
-            foreach (var rLoopVariable in _Items)
-                if (rLoopVariable.Key == "")
+            foreach (var item in _Items)
+                if (item.Key == "")
                 {
                     ToolList.Add(new ToolStripSeparator());
                     ToolList[ToolList.Count - 1].Enabled = false;
                 }
                 else
                 {
-                    var tsm = new ToolStripMenuItem(rLoopVariable.Key);
-                    var value = rLoopVariable.Value;
+                    var tsm = new ToolStripMenuItem(item.Key);
+                    var value = item.Value;
                     if (value == 1)
                         //disabled
                         tsm.Enabled = false;
@@ -318,76 +310,76 @@ namespace AcObjectExtensions
         }
 
 
-        internal static string dtGetStringEditBox(this Editor _this, string _title, string _prompt, string _default,
+        internal static string dtGetStringEditBox(this Editor _ed, string _title, string _prompt, string _default,
             int _MaxStringLength)
         {
             string result = null;
 
-            var Ed = new GetString(_title, _prompt, _default, _MaxStringLength);
+            var frm = new GetString(_title, _prompt, _default, _MaxStringLength);
 
-            if (Application.ShowModalDialog(Ed) == DialogResult.OK)
-                result = Ed.Result;
+            if (Application.ShowModalDialog(frm) == DialogResult.OK)
+                result = frm.Result;
 
-            Ed.Dispose();
+            frm.Dispose();
 
 
             return result;
         }
 
-        internal static string dtGetStringEditBox(this Editor _this, string _title, string _prompt, string _default)
+        internal static string dtGetStringEditBox(this Editor _ed, string _title, string _prompt, string _default)
         {
             string result = null;
 
-            var Ed = new Editbox(_title, _prompt, _default);
+            var frm = new Editbox(_title, _prompt, _default);
 
-            if (Application.ShowModalDialog(Ed) == DialogResult.OK)
-                result = Ed.Result;
+            if (Application.ShowModalDialog(frm) == DialogResult.OK)
+                result = frm.Result;
 
-            Ed.Dispose();
+            frm.Dispose();
 
 
             return result;
         }
 
-        internal static double dtGetReal(this Editor _this, string _title, string _prompt, string _default, double _MinValue,
+        internal static double dtGetReal(this Editor _ed, string _title, string _prompt, string _default, double _MinValue,
             double _MaxValue, bool _CanEmpty, bool _CanZero, bool _CanNegative)
         {
             double result = double.NaN;
 
-            var Ed = new GetReal(_title, _prompt, _default, _CanEmpty, _CanZero, _CanNegative, _MinValue, _MaxValue);
+            var frm = new GetReal(_title, _prompt, _default, _CanEmpty, _CanZero, _CanNegative, _MinValue, _MaxValue);
 
-            if (Application.ShowModalDialog(Ed) == DialogResult.OK)
+            if (Application.ShowModalDialog(frm) == DialogResult.OK)
             {
-                if (Ed.Result != null)
-                    result = Convert.ToDouble(Ed.Result);
+                if (frm.Result != null)
+                    result = Convert.ToDouble(frm.Result);
                 else
                     result = double.NaN;
             }
 
 
-            Ed.Dispose();
+            frm.Dispose();
 
             return result;
         }
 
 
-        internal static object dtGetInt(this Editor _this, string _title, string _prompt, string _default, int _MinValue,
+        internal static object dtGetInt(this Editor _ed, string _title, string _prompt, string _default, int _MinValue,
             int _MaxValue, bool _CanEmpty, bool _CanZero, bool _CanNegative)
         {
             object result = null;
 
-            var Ed = new GetInt(_title, _prompt, _default, _CanEmpty, _CanZero, _CanNegative, _MinValue, _MaxValue);
+            var frm = new GetInt(_title, _prompt, _default, _CanEmpty, _CanZero, _CanNegative, _MinValue, _MaxValue);
 
-            if (Application.ShowModalDialog(Ed) == DialogResult.OK)
+            if (Application.ShowModalDialog(frm) == DialogResult.OK)
             {
-                if (Ed.Result != null)
-                    result = Convert.ToInt32(Ed.Result);
+                if (frm.Result != null)
+                    result = Convert.ToInt32(frm.Result);
                 else
                     result = null;
             }
 
 
-            Ed.Dispose();
+            frm.Dispose();
 
             return result;
         }
@@ -401,9 +393,9 @@ namespace AcObjectExtensions
         internal static string dtShowPreviewDialog(this Editor _ed, string _title, List<string> _paths)
         {
             string result = null;
-            using (var Ed = new DefaultDialog(_title, _paths))
-                if (Application.ShowModalDialog(Ed) == DialogResult.OK)
-                    result = (string) Ed.ResultValue;
+            using (var frm = new DefaultDialog(_title, _paths))
+                if (Application.ShowModalDialog(frm) == DialogResult.OK)
+                    result = (string) frm.ResultValue;
 
 
             return result;
@@ -413,9 +405,9 @@ namespace AcObjectExtensions
         internal static object dtCombolist(this Editor _ed, string _title, string _prompt, List<object> _valuelist,
             string _default)
         {
-            using (var Ed = new DefaultDialog(_title, _prompt, _valuelist, _default))
-                if (Application.ShowModalDialog(Ed) == DialogResult.OK)
-                    return Ed.ResultValue;
+            using (var frm = new DefaultDialog(_title, _prompt, _valuelist, _default))
+                if (Application.ShowModalDialog(frm) == DialogResult.OK)
+                    return frm.ResultValue;
             return _default;
         }
 
@@ -423,9 +415,9 @@ namespace AcObjectExtensions
         internal static Dictionary<string, object> dtProplist(this Editor _ed, string _title, string _prompt,
             Dictionary<string, object> _keyvaluelist)
         {
-            using (var Ed = new DefaultDialog(_title, _prompt, _keyvaluelist))
-                if (Application.ShowModalDialog(Ed) == DialogResult.OK)
-                    return Ed.ResultDic;
+            using (var frm = new DefaultDialog(_title, _prompt, _keyvaluelist))
+                if (Application.ShowModalDialog(frm) == DialogResult.OK)
+                    return frm.ResultDic;
             return _keyvaluelist;
         }
     }
