@@ -210,7 +210,6 @@ namespace csExtensions
             _BasePath += _BasePath.EndsWith("\\") ? "" : "\\";
             Uri _base = new Uri(_BasePath);
             Uri _uri = new Uri(_base, _FileNameRelative, true);
-            String _AbsolutePath = System.IO.Path.Combine(_FileNameRelative, _BasePath);
             return _uri.LocalPath;
         }
 
@@ -236,7 +235,7 @@ namespace csExtensions
         }
         internal static String dtGetFilePartition(this string _fileFullPath)
         {
-            return dtGetPartitionthis(_fileFullPath);
+            return dtGetPartition(_fileFullPath);
         }
         internal static String dtGetFileUNCBase(this string _fileFullPath)
         {
@@ -271,7 +270,7 @@ namespace csExtensions
         {
             return new System.IO.DirectoryInfo(_fileFullPath).Extension;
         }
-        static String dtGetPartitionthis(this string _fileFullPath)
+        static String dtGetPartition(this string _fileFullPath)
         {
             return _fileFullPath.Substring(1, 1) == ":" ? _fileFullPath.Substring(0, 1) : null;
         }
@@ -345,7 +344,7 @@ namespace csExtensions
         internal static String dtMkDir(this string _filepath)
         {
             _filepath += _filepath.EndsWith("\\") ? "" : "\\";
-            String _result = null; ;
+            String _result = null;
             Boolean _error = false;
             if (!System.IO.Directory.Exists(_filepath))
             {
@@ -486,7 +485,7 @@ namespace csExtensions
             for (int i = 0; i < _x.Length; i++)
             {
                 char _c = _x[i];
-                _r.Add((long)Math.Pow(2, 32 - _r.Count - 1), (int)Convert.ToInt16(_c.ToString()));
+                _r.Add((long)Math.Pow(2, 32 - _r.Count - 1), Convert.ToInt16(_c.ToString()));
             }
             return _r[_SearchedBit] == 1;
         }
