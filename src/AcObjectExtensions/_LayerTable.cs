@@ -119,9 +119,7 @@ namespace AcObjectExtensions
                 lf = dtLayerFilterSearch(lf, ParentName, false, typeof(LayerFilter));
                 if (lf == null) return;
             }
-            LayerFilter parentlf = lf;
-
-            LayerFilter lfnew = dtLayerFilterSearch(parentlf, _Name, false, typeof(LayerFilter));
+            LayerFilter lfnew = dtLayerFilterSearch(lf, _Name, false, typeof(LayerFilter));
 
             if (lfnew == null)
             {
@@ -404,11 +402,8 @@ namespace AcObjectExtensions
 
             LayerFilter founded = null;
 
-            LayerFilterCollection nlfColl = _parentFilter.NestedFilters;
-            foreach (object lfo in nlfColl)
+            foreach (LayerFilter lf in _parentFilter.NestedFilters)
             {
-                LayerFilter lf = (LayerFilter)lfo;
-
                 if (lf.Name.ToUpper() == _Name.ToUpper())
                 {
                     founded = lf;
@@ -433,11 +428,8 @@ namespace AcObjectExtensions
             }
             else
             {
-                LayerFilterCollection nlfColl = _LF.NestedFilters;
-                foreach (object lfo in nlfColl)
+                foreach (LayerFilter lf in _LF.NestedFilters)
                 {
-                    LayerFilter lf = (LayerFilter)lfo;
-
                     if (lf.Name.ToUpper() == _Name.ToUpper() && lf.GetType() == _FilterType)
                     {
                         return lf;
@@ -454,8 +446,6 @@ namespace AcObjectExtensions
 
         internal static void dtLayerFilterDeleteAll(this Database _db)
         {
-            LayerFilterTree lft = _db.LayerFilters;
-
             LayerFilterTree nlft = new LayerFilterTree(new LayerFilter(), new LayerFilter());
             _db.LayerFilters = nlft;
         }
@@ -470,8 +460,7 @@ namespace AcObjectExtensions
             try
             {
                 lf = dtLayerFilterSearch(lft.Root, _Name, _FilterType);
-                LayerFilter plf = lf.Parent;
-                plf.NestedFilters.Remove(lf);
+                lf.Parent.NestedFilters.Remove(lf);
             }
             catch
             {
