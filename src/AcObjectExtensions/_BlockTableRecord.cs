@@ -126,7 +126,7 @@ namespace AcObjectExtensions
             {
                 try
                 {
-                    Point3d _InsPoint = new Point3d(0, 0, 0);
+                    Point3d _InsPoint = Point3d.Origin;
 
                     using (BlockReference _bref = new BlockReference(_InsPoint, _BlockTableRecordId))
                     {
@@ -662,7 +662,7 @@ namespace AcObjectExtensions
                         }
 
 
-                        _Database.dtPurgeTable(_SourceDwg, _tr, "LAYER");
+                        _Database.dtPurgeTable(_SourceDwg, _tr, AcTableNames.Layer);
 
                         _tr.Commit();
                     }
@@ -786,15 +786,10 @@ namespace AcObjectExtensions
                                 uint _id = (uint)(_nodeidx);
                                 DBObject _node = _eg.GetNode(_id, OpenMode.ForRead, _tr);
 
-                                string _type = _node.GetRXClass().Name;
-
                                 if ("AcDbBlockVisibilityParameter".ToUpper() == _node.GetRXClass().Name.ToUpper())
                                 {
                                     Autodesk.AutoCAD.Internal.DatabaseServices.Block1PointParameter _pathParam =
                                         (Autodesk.AutoCAD.Internal.DatabaseServices.Block1PointParameter)_node;
-
-                                    Autodesk.AutoCAD.Internal.DatabaseServices.BlockParameterPropertyDescriptorCollection _descriptors =
-                                        (Autodesk.AutoCAD.Internal.DatabaseServices.BlockParameterPropertyDescriptorCollection)_pathParam.PropertyDescription.SyncRoot;
 
                                     foreach (Autodesk.AutoCAD.Internal.DatabaseServices.BlockParameterPropertyDescriptor _propDesc in
                                         _pathParam.PropertyDescription)

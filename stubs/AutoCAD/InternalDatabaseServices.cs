@@ -55,8 +55,6 @@ namespace Autodesk.AutoCAD.Internal.DatabaseServices
     {
         internal readonly List<BlockParameterPropertyDescriptor> Descriptors = new List<BlockParameterPropertyDescriptor>();
 
-        public object SyncRoot => this;
-
         public IEnumerator GetEnumerator() => Descriptors.GetEnumerator();
     }
 
