@@ -74,7 +74,7 @@ namespace AcBlockLayerByAttributWert.ToolMain
             ApplicationName = m_info.Title;
             ApplicationLocation = m_info.Folder;
             ApplicationFilenBaseName = m_info.FileBaseName;
-            RegistryUpdate.CreateDemandLoadingEntries(ApplicationName, "" + (ApplicationLocation + ApplicationFilenBaseName) + ".dll", CommandsGlobal, CommandsLocal, CommandGroups, 2, true);
+            RegistryUpdate.CreateDemandLoadingEntries(ApplicationName, ApplicationLocation + ApplicationFilenBaseName + ".dll", CommandsGlobal, CommandsLocal, CommandGroups, 2, true);
             if ((License.generateMachineID() == "MACHINE-ID-PLACEHOLDER-1") ||
                 (License.generateMachineID() == "MACHINE-ID-PLACEHOLDER-2"))
             {
@@ -100,11 +100,10 @@ namespace AcBlockLayerByAttributWert.ToolMain
             _CommandsDisplayed.Add("-+-+-+-+-+-+-+-+-+-+-+-+-+-+-+-+");
 
 
-            Database _db = HostApplicationServices.WorkingDatabase;
             Document _doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
             Editor _ed = _doc.Editor;
             _ed.WriteMessage("\n-+-+-+-+-+-+-+-+-+-+-+-+-+-+-+-+");
-            _ed.WriteMessage("\nBeispiel Software AG");
+            _ed.WriteMessage("\n" + _Company);
             _ed.WriteMessage("\n" + mInitialize._ApplicationNameDisplayed);
             foreach (string _c in _CommandsDisplayed)
                 _ed.WriteMessage("\n" + _c);

@@ -126,7 +126,6 @@ namespace acMain
 
         private static void _ri_ResultClicked(object sender, Autodesk.Internal.InfoCenter.ResultClickEventArgs e)
         {
-            ResultItem _ri = (ResultItem)sender;
             Update.loadAndExecuteUpdate(_ToolLizenzId, _ToolVersion, mInitialize._ToolName, mInitialize._AutoCADVersion);
         }
 
