@@ -13,7 +13,7 @@ using Xunit;
 namespace AcBlockLayerByAttributWert.Tests
 {
     /// <summary>
-    ///     The rules of the first commit's helpers that the jobs rest on, by file
+    ///     The rules of the helper libraries that the commands rest on, by file
     /// </summary>
     public class HelperTests
     {

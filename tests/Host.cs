@@ -54,7 +54,7 @@ namespace AcBlockLayerByAttributWert.Tests
         }
 
         /// <summary>
-        ///     A reference in model space, its attributes set through the first commit's helpers
+        ///     A reference in model space, its attributes set through the plug-in's helpers
         /// </summary>
         internal static BlockReference Einfuegen(Transaction _Tr, BlockTableRecord _Btr, string _Tag, string _Wert)
         {
